@@ -532,8 +532,7 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
             }
             f.Close();
             
-            // These repeat the initial values. A reset rc of true means that if setLaminatePattern
-            // throws, the method still returns true.
+            // These repeat the initial values.
             result = 0;
             rc = true;
 
@@ -588,12 +587,12 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
             catch (Exception e)
             {
                 DebugPrint("Exception caught: " + e.ToString());
+                rc = false;
             }
 
             if (!rc)
             {
-                // This message is logged only for a false return; an exception leaves rc true and
-                // never reaches it.
+                // Logged for a false return and for an exception alike.
                 DebugPrint("-----------> Pattern Download failed with code: " + result);
             }
 
