@@ -134,6 +134,8 @@ namespace Tests
             {
                 Assert.True(m_Printer.LoadPattern(file, 64, "6x8", 1));
                 Assert.False(m_Printer.LoadPattern(file, 64, "4x6", 1));
+                // An empty buffer makes the driver call throw.
+                Assert.False(m_Printer.LoadPattern(file, 0, "6x8", 1));
                 Assert.Throws<System.IO.FileNotFoundException>(() => m_Printer.LoadPattern(file + ".missing", 64, "6x8", 1));
             }
             finally

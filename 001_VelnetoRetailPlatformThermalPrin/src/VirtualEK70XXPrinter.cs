@@ -247,10 +247,9 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
             catch (Exception e)
             {
                 DebugPrint("SetPrinterSN threw exception: " + e.ToString());
+                result = 2504; // Undefined error.
             }
 
-            // This stays 0 if the call threw before writing a result, which looks the same as a
-            // successful selection.
             return (result);
         }
 
@@ -373,10 +372,9 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
             catch (Exception e)
             {
                 DebugPrint("chcusb_setPrinterInfo threw exception: " + e.ToString());
+                result = 2504; // Undefined error.
             }
 
-            // This is 0 both when the call succeeds and when it throws before writing, so 0 alone
-            // doesn't prove the value was set.
             return (result);
         }
 
@@ -515,9 +513,8 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
             bool rc = true;
             UInt16 printer_type = 0;
 
-            // File.OpenRead throws if the file is missing. The stream is not in a using block, so
-            // an exception in the loop below leaves it open.
-            FileStream f = File.OpenRead(filename);
+            // File.OpenRead throws if the file is missing.
+            using FileStream f = File.OpenRead(filename);
             // A size larger than int.MaxValue fails the array allocation, and a negative size
             // throws.
             Byte[] pattern = new Byte[size];
