@@ -312,9 +312,8 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
                 DebugPrint("chcusb_getPrinterInfo threw exception: " + e.ToString());
             }
 
-            // The byte is widened to UInt16 and then to UInt32. A failed call looks the same as a
-            // status of 0.
-            return (Convert.ToUInt16(bufferBytes[0]));
+            // The byte is widened to UInt32. A failed call looks the same as a status of 0.
+            return (bufferBytes[0]);
         }
 
         /// <summary>
@@ -442,8 +441,6 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
         /// <returns>The success value returned by the DLL call.</returns>
         public bool SendPPAPassThrough(Byte opcode, UInt16 sendSize, UInt16 recvSize, ref Byte sendData, ref Byte recvData, ref UInt16 rResult)
         {
-            // s only holds log text and is not returned.
-            string s = "";
             bool rc = false;
 
             try
@@ -457,15 +454,13 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
                     // recvSize is a by-value parameter, so clearing it here has no effect outside
                     // this method.
                     recvSize = 0;
-                    s = String.Format("XmitPacket: OpCode 0x{0:x} returned false",opcode);
-                    DebugPrint(s);
+                    DebugPrint(String.Format("XmitPacket: OpCode 0x{0:x} returned false",opcode));
                 }
 
                 // Error if result is not zero...
                 if (rResult != 0)
                 {
-                    s = String.Format("XmitPacket: OpCode 0x{0:x} result not zero {1}", opcode, rResult);
-                    DebugPrint(s);
+                    DebugPrint(String.Format("XmitPacket: OpCode 0x{0:x} result not zero {1}", opcode, rResult));
 
                     // Print what the error is too, so no need to trace it in the logs...
                     PrintPassThroughError(rResult);
@@ -475,8 +470,7 @@ namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
             {
                 // rc stays false here, and rResult keeps whatever value the caller passed in.
                 recvSize = 0;
-                s = String.Format("XmitPacket: OpCode 0x{0:x} exception {1}", opcode, e.ToString());
-                DebugPrint(s);
+                DebugPrint(String.Format("XmitPacket: OpCode 0x{0:x} exception {1}", opcode, e.ToString()));
             }
 
             return (rc);
