@@ -63,7 +63,7 @@ int chcusb_open(uint16_t *rResult)
         unsigned id;
         char serial[9] = {0};
         int ppac;
-        if (sscanf(entry, " %u:%8[^:]:%d", &id, serial, &ppac) != 3 || id < 1 || id > 127)
+        if (sscanf(entry, " %u:%8[^:]:%d", &id, serial, &ppac) != 3 || id < 1 || id > MAX_PRINTERS)
             continue;
         Printer *p = &g_printers[g_count++];
         memset(p, 0, sizeof *p);
