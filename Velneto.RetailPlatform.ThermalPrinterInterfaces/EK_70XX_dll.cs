@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 namespace Velneto.RetailPlatform.ThermalPrinterInterfaces
 {
     /// <summary>
-    /// The EK_70XX_dllwords as a static IL library, so we can link to a
+    /// The EK_70XX_dll works as a static IL library, so we can link to a
     /// non-managed DLL. These functions are provided in the "EK7000" DLL
     /// and are used in the same way you mights use operating system DLLs,
     /// but only used by and used to control the printer.
